@@ -1,0 +1,26 @@
+using System.Linq;
+using Selvinix.ISD.Diagnostic.Enumerations;
+using Selvinix.ISD.Diagnostic.Structures;
+
+namespace Selvinix.ISD.Diagnostic.Requests
+{
+    /// <summary>
+    /// Represents a request to read the sensor machine configuration from a SR2 process controller.
+    /// </summary>
+    public class ConfigurationReadRequest : IReadRequest
+    {
+        /// <summary>
+        /// Generates a packet containing the state and data for this request.
+        /// </summary>
+        /// <returns>A <see cref="ReadRequestPacket"/> containing the data for this request.</returns>
+        public ReadRequestPacket GetPacket()
+        {
+            // Only the command is set; a configuration read carries no data code or address, so
+            // the packet's remaining fields keep their defaults.
+            return new ReadRequestPacket()
+            {
+                Command = RequestCommand.ReadConfiguration
+            };
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Selvinix.ISD.Diagnostic.Enumerations;
+
+namespace Selvinix.ISD.Diagnostic.Requests
+{
+    /// <summary>
+    /// Represents a request for the static data (i.e. name) from a sensor connected to a SR2 process controller.
+    /// </summary>
+    public class SensorNameReadRequest : SensorReadRequest
+    {
+        /// <summary>
+        /// Gets the command for this packet.
+        /// </summary>
+        /// <returns></returns>
+        protected override RequestCommand GetCommand()
+        {
+            // Addressing is inherited from SensorReadRequest; this command selects the sensor's
+            // name.
+            return RequestCommand.ReadSensorName;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Selvinix.ISD.Diagnostic.WPF.ViewModels.Interfaces
+{
+	/// <summary>
+	/// Called after the view has closed.
+	/// </summary>
+	internal interface IWantToBeNotifiedWhenMyViewHasBeenClosed
+	{
+		void ViewClosed();
+	}
+}
