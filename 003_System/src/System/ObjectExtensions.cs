@@ -31,6 +31,24 @@ namespace System
         }
 
         /// <summary>
+        /// Logt die Nachricht auf der Stufe <see cref="LogLevel.Debug"/>.
+        /// </summary>
+        [DebuggerStepThrough]
+        public static void Log(this object obj, string message, [CallerMemberName]string methodName = null)
+        {
+            Log(obj, LogLevel.Debug, message, methodName);
+        }
+
+        /// <summary>
+        /// Logt den Aufruf ohne Nachricht.
+        /// </summary>
+        [DebuggerStepThrough]
+        public static void Log(this object obj, LogLevel logLevel)
+        {
+            Log(obj, logLevel, null, null);
+        }
+
+        /// <summary>
         /// Logt die Nachricht.
         /// </summary>
         /// <param name="obj">Das Objekt auf dem aufgerufen wird.</param>

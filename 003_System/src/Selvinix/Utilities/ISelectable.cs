@@ -1,0 +1,10 @@
+namespace Selvinix.Utilities
+{
+    /// <summary>
+    /// Ein auswählbares Objekt.
+    /// </summary>
+    public interface ISelectable
+    {
+        bool IsSelected { get; set; }
+    }
+}
