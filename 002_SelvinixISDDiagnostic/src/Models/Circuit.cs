@@ -306,6 +306,7 @@ namespace Selvinix.ISD.Diagnostic.Models
                     CircuitNumber = this.ID
                 }).ConfigureAwait(false);
             this.MachineName = string.IsNullOrWhiteSpace(machineName) ? string.Empty : machineName;
+            this._machineName.ApplyChanges();
 
             this.Log(
                 LogLevel.Debug,
@@ -318,6 +319,7 @@ namespace Selvinix.ISD.Diagnostic.Models
                     CircuitNumber = this.ID
                 }).ConfigureAwait(false);
             this.MachinePosition = string.IsNullOrWhiteSpace(machinePosition) ? string.Empty : machinePosition;
+            this._machinePosition.ApplyChanges();
 
             this.Log(
                 LogLevel.Debug,
