@@ -103,11 +103,11 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
                             {
                                 // These states throw, so the catch below logs them, keeps them and
                                 // retries.
-                                case RequestSuccess.UnexpectedResponse:
+                                case RequestSuccess.Success:
                                     throw new Exception(Tx.T("SDI.Diagnostic.WPF:Services.RequestSender.ExceptionMessages.UnexpectedResponse"));
-                                case RequestSuccess.ErrorReply:
+                                case RequestSuccess.Error:
                                     throw new Exception(Tx.T("SDI.Diagnostic.WPF:Services.RequestSender.ExceptionMessages.ErrorReply"));
-                                case RequestSuccess.Crc:
+                                case RequestSuccess.CrcError:
                                     throw new Exception(Tx.T("SDI.Diagnostic.WPF:Services.RequestSender.ExceptionMessages.CrcError"));
                                 case RequestSuccess.UnknownCommand:
                                     throw new Exception(Tx.T("SDI.Diagnostic.WPF:Services.RequestSender.ExceptionMessages.UnknownCommand"));
@@ -230,7 +230,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
 
 
         /// <summary>
-        /// The loop stops early only when an ack reports UnexpectedResponse. Any other state or
+        /// The loop stops early only when an ack reports Success. Any other state or
         /// exception leads to another attempt until MAX_SEND_ATTEMPTS.
         /// </summary>
         public async Task SendRequestAsync(IWriteRequest request)
@@ -243,7 +243,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
 
             var exceptionList = new System.Collections.Generic.List<Exception>();
 
-            while (success != RequestSuccess.UnexpectedResponse && attempt++ < MAX_SEND_ATTEMPTS)
+            while (success != RequestSuccess.Success && attempt++ < MAX_SEND_ATTEMPTS)
             {
                 // In diesem Bereich ist der Zugriff auf den Stream exklusiv
                 await _semaphore.WaitAsync().ConfigureAwait(false);
@@ -265,10 +265,10 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
                 }
             }
 
-            // If any attempt returned UnexpectedResponse, earlier exceptions are dropped.
+            // If any attempt returned Success, earlier exceptions are dropped.
             // Otherwise any collected exception is thrown, and with none the method returns
             // normally.
-            if (success != RequestSuccess.UnexpectedResponse && exceptionList.Count > 0)
+            if (success != RequestSuccess.Success && exceptionList.Count > 0)
                 throw new AggregateException(exceptionList);
 
             this.Log(LogLevel.Debug, $"Fertig! (Success = {success}; Versuch {attempt}/{MAX_SEND_ATTEMPTS})");

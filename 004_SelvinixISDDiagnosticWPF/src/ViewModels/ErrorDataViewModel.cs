@@ -33,15 +33,15 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
         public byte SensorNumber => (byte)(ModelObject.CircuitAndSensorNumber & 0x1F);
         public DateTime Timestamp { get; }
         public int Position => ModelObject.Position;
-        public bool IsTriggerNearEdgeOfDetectionRange => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsTriggerNearEdgeOfDetectionRange);
-        public bool IsWrongTrigger => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsWrongTrigger);
-        public bool IsRestartAfterReset => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsRestartAfterReset);
-        public bool IsOperatingVoltage24V => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsOperatingVoltage24V);
-        public bool IsOperatingVoltageTooLow => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsOperatingVoltageTooLow);
-        public bool IsTriggerNotTeached => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsTriggerNotTeached);
-        public bool IsCrossOverDetected => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsCrossOverDetected);
-        public bool IsSafetyInputsErrorDetected => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsSafetyInputsErrorDetected);
-        public bool IsActuatorDetected => ModelObject.ErrorFlags.HasFlag(ErrorFlags.IsActuatorDetected);
+        public bool IsTriggerNearEdgeOfDetectionRange => ModelObject.ErrorFlags.HasFlag(ErrorFlags.TriggerNearEdgeOfDetectionRange);
+        public bool IsWrongTrigger => ModelObject.ErrorFlags.HasFlag(ErrorFlags.WrongTrigger);
+        public bool IsRestartAfterReset => ModelObject.ErrorFlags.HasFlag(ErrorFlags.RestartAfterReset);
+        public bool IsOperatingVoltage24V => ModelObject.ErrorFlags.HasFlag(ErrorFlags.OperatingVoltage24V);
+        public bool IsOperatingVoltageTooLow => ModelObject.ErrorFlags.HasFlag(ErrorFlags.OperatingVoltageTooLow);
+        public bool IsTriggerNotTeached => ModelObject.ErrorFlags.HasFlag(ErrorFlags.TriggerNotTeached);
+        public bool IsCrossOverDetected => ModelObject.ErrorFlags.HasFlag(ErrorFlags.CrossOverDetected);
+        public bool IsSafetyInputsErrorDetected => ModelObject.ErrorFlags.HasFlag(ErrorFlags.SafetyInputsError);
+        public bool IsActuatorDetected => ModelObject.ErrorFlags.HasFlag(ErrorFlags.ActuatorDetected);
 
         internal ErrorData ModelObject { get; }
     }

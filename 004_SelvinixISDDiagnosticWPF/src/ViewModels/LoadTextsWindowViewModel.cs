@@ -118,7 +118,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
                     }
 
                     // Propagate changes of circuit apply to original circuit data
-                    else if (e.PropertyName == nameof(CircuitViewModel.Value))
+                    else if (e.PropertyName == nameof(Selectable<object>.Value))
                     {
                         OnPropertyChanged(nameof(Circuits));
                         OnPropertyChanged(nameof(SelectedCircuits));

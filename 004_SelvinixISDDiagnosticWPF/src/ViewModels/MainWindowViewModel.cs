@@ -15,7 +15,6 @@ using System.Linq;
 using System.Windows.Input;
 using Unclassified.TxLib;
 using Unity;
-using Unity.Attributes;
 using Unity.Resolution;
 
 namespace Selvinix.ISD.Diagnostic.WPF.ViewModels

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Media;
 using Selvinix.ISD.Diagnostic.Enumerations;
@@ -116,17 +117,17 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
         public bool DoCompaniesMatch => ReceivedCompany == SavedCompany;
 
-        public bool IsInput1Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.Input1SignalMissingFault);
+        public bool IsInput1Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.InputState1);
 
-        public bool IsInput2Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.Input2SignalMissingFault);
+        public bool IsInput2Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.InputState2);
 
-        public bool IsOutput1Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.Output1ClosedFault);
+        public bool IsOutput1Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.OutputState1);
 
-        public bool IsOutput2Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.Output2ClosedFault);
+        public bool IsOutput2Triggered => _data.DiagnosticData.HasFlag(DiagnosticFlags.OutputState2);
 
         public bool IsTriggerDetected => _data.DiagnosticData.HasFlag(DiagnosticFlags.TriggerDetected);
 
-        public bool IsTriggerNearEdgeOfDetectionRange => _data.DiagnosticData.HasFlag(DiagnosticFlags.DoutFiltered);
+        public bool IsTriggerNearEdgeOfDetectionRange => _data.DiagnosticData.HasFlag(DiagnosticFlags.TriggerNearEdgeOfDetectionRange);
 
         /// <summary>
         /// This holds only when every input fault is set, no output fault is set and the detected
@@ -134,15 +135,15 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
         /// </summary>
         public bool IsTriggerNotWithinSwitchOnRange => IsTriggerDetected && HasWrongTrigger == false && IsTriggerNearEdgeOfDetectionRange && IsInput1Triggered && IsInput2Triggered && IsOutput1Triggered == false && IsOutput2Triggered == false;
 
-        public bool HasWrongTrigger => _data.DiagnosticData.HasFlag(DiagnosticFlags.WrongTrigFault);
+        public bool HasWrongTrigger => _data.DiagnosticData.HasFlag(DiagnosticFlags.WrongTrigger);
 
-        public bool IsLocalStart => _data.DiagnosticData.HasFlag(DiagnosticFlags.StartEdge);
+        public bool IsLocalStart => _data.DiagnosticData.HasFlag(DiagnosticFlags.LocalStart);
 
         public bool IsRestartAfterResetNecessary => _data.DiagnosticData.HasFlag(DiagnosticFlags.RestartAfterReset);
 
-        public bool IsOperatingVoltage24V => _data.DiagnosticData.HasFlag(DiagnosticFlags.VoltageMin24V);
+        public bool IsOperatingVoltage24V => _data.DiagnosticData.HasFlag(DiagnosticFlags.OperatingVoltage24V);
 
-        public bool IsTriggerTeached => _data.DiagnosticData.HasFlag(DiagnosticFlags.ObjKnowledge);
+        public bool IsTriggerTeached => _data.DiagnosticData.HasFlag(DiagnosticFlags.TriggerTeached);
 
         public bool HasStartButton => _data.FeaturesAndRemainingTeachesCount.HasFlag(Capabilities.HasStartButton);
 
@@ -152,13 +153,13 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
         public bool HasHighCoding => _data.FeaturesAndRemainingTeachesCount.HasFlag(Capabilities.HasHighCodingCapability);
 
-        public bool HasOSSDDiagnosisError => _data.DiagnosticData.HasFlag(DiagnosticFlags.OverallFault);
+        public bool HasOSSDDiagnosisError => _data.DiagnosticData.HasFlag(DiagnosticFlags.OssdDiagnosisError);
 
-        public bool IsSupplyVoltageOutOfRange => _data.DiagnosticData.HasFlag(DiagnosticFlags.VccOutOfRange);
+        public bool IsSupplyVoltageOutOfRange => _data.DiagnosticData.HasFlag(DiagnosticFlags.SupplyVoltageOutOfRangeWarning);
 
-        public bool IsCrossOverDetected => _data.DiagnosticData.HasFlag(DiagnosticFlags.CrossCircuit);
+        public bool IsCrossOverDetected => _data.DiagnosticData.HasFlag(DiagnosticFlags.CrossOverDetected);
 
-        public bool HasTurnOffConditionOfSafetyInputsBeenViolated => _data.DiagnosticData.HasFlag(DiagnosticFlags.SC10Violation);
+        public bool HasTurnOffConditionOfSafetyInputsBeenViolated => _data.DiagnosticData.HasFlag(DiagnosticFlags.SafetyInputsError);
 
         public bool IsSensorGone => _data.DiagnosticData.HasFlag(DiagnosticFlags.SensorGone);
 

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Selvinix.ISD.Diagnostic.Services;
 using Selvinix.ISD.Diagnostic.WPF.ViewModels.Interfaces;
 using Selvinix.Utilities;
-using Selvinix.Utilities.Extensions;
 using Selvinix.Utilities.Services;
 using Unclassified.TxLib;
 
