@@ -72,14 +72,6 @@ namespace Selvinix.ISD.Diagnostic.Models
             {
                 this._name.Value = value;
                 this.OnPropertyChanged(nameof(Name));
-                this.OnPropertyChanged(nameof(NameChanges));
-            }
-        }
-        public ICanHaveChanges NameChanges
-        {
-            get
-            {
-                return this._name;
             }
         }
 
@@ -93,14 +85,6 @@ namespace Selvinix.ISD.Diagnostic.Models
             {
                 this._position.Value = value;
                 this.OnPropertyChanged(nameof(Position));
-                this.OnPropertyChanged(nameof(PositionChanges));
-            }
-        }
-        public ICanHaveChanges PositionChanges
-        {
-            get
-            {
-                return this._position;
             }
         }
 
