@@ -37,8 +37,12 @@ namespace Selvinix.ISD.Diagnostic.Tests
             device.SetDoorCount(2, 1, 17);
             device.AddSensor(4, "Klappe", "", Data());
 
-            var result = await new CircuitService(device).GetCircuitsAsync(null);
+            var reports = new ConcurrentQueue<double>();
+            var result = await new CircuitService(device).GetCircuitsAsync(new Progress<double>(reports.Enqueue));
+            await Task.Delay(500);
 
+            Assert.All(reports, report => Assert.InRange(report, 0, 1));
+            Assert.Equal(1, reports.Max());
             Assert.Null(result.Exception);
             Assert.Equal(new byte[] { 2, 4 }, result.Circuits.Select(c => c.ID));
             var circuit = result.Circuits.First();

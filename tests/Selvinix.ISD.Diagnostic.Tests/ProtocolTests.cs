@@ -98,6 +98,13 @@ namespace Selvinix.ISD.Diagnostic.Tests
                 answers.Enqueue(number => new AckPacket(number, RequestSuccess.Error).GetBytes());
             }
 
+            await Assert.ThrowsAsync<AggregateException>(() => sender.SendRequestAsync(new SensorNameWriteRequest { Name = "Tor" }));
+
+            for (var i = 0; i < 10; i++)
+            {
+                answers.Enqueue(number => new AckPacket(number, RequestSuccess.Error).GetBytes());
+            }
+
             var error = await Assert.ThrowsAsync<AggregateException>(() => sender.SendRequestAsync(new SensorNameReadRequest()));
             Assert.Equal(10, error.InnerExceptions.Count);
             Assert.All(error.InnerExceptions, e => Assert.Contains("ErrorReply", e.Message));

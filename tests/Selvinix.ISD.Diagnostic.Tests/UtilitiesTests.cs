@@ -29,6 +29,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
             var fault = Task.FromException<int>(new InvalidOperationException("kaputt"));
             var passed = await Assert.ThrowsAsync<InvalidOperationException>(() => fault.TimeoutAfter(1000));
             Assert.Equal("kaputt", passed.Message);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => ((Task)fault).TimeoutAfter(1000));
 
             var never = new TaskCompletionSource<int>().Task;
             var timeout = await Assert.ThrowsAsync<TaskTimeoutException>(() => never.TimeoutAfter(50));

@@ -352,23 +352,17 @@ namespace Selvinix.ISD.Diagnostic.Models
                     // reporting 0.5 gives 0.25 + 0.5 * 0.25 = 0.375 overall.
                     var progressPerSensor = 1.0 / sensorArray.Length;
                     var currentProgress = 0.0;
-                    var currentSubProgress = 0.0;
-                    var sensorProgress = new Progress<double>(value =>
-                    {
-                        currentSubProgress = value;
-                        progress?.Report(currentProgress + currentSubProgress * progressPerSensor);
-                    });
+                    // Each sensor reports from the base it started at, so a late report from the
+                    // previous sensor is not added on top of the next sensor's base.
+                    Func<double, Progress<double>> sensorProgress = sensorBase => new Progress<double>(value => progress?.Report(sensorBase + value * progressPerSensor));
                     Sensor lastSensorInstance = null;
 
                     foreach (var sensor in sensorArray)
                     {
-                        // Resetting the sub-progress keeps a late report from the previous sensor
-                        // from being added on top of the next sensor's base.
-                        currentSubProgress = 0;
                         // The sensor is added before it is refreshed, so observers of Sensors see
                         // it while its data is still loading.
                         Sensors.Add(sensor);
-                        await sensor.RefreshAsync(sensorProgress).ConfigureAwait(false);
+                        await sensor.RefreshAsync(sensorProgress(currentProgress)).ConfigureAwait(false);
                         currentProgress += progressPerSensor;
 
                         // Each sensor's Init runs only after the following sensor has been added

@@ -103,17 +103,17 @@ namespace Selvinix.ISD.Diagnostic.Services
             {
                 if (circuitLengthsRedundant[i] > 0)
                 {
-                    // Inner reports are scaled into the current step; currentProgress is read at
-                    // report time, so late reports from Progress may land in a later step.
-                    var innerProgress = new Progress<double>(value => progress?.Report(currentProgress + progressPerRefreshStep * value));
+                    // Inner reports are scaled into the step from the base it started at, so late
+                    // reports from Progress stay in their own step.
+                    Func<double, Progress<double>> innerProgress = stepBase => new Progress<double>(value => progress?.Report(stepBase + progressPerRefreshStep * value));
 
                     var circuit = new Circuit(i, CommunicationService, false);
 
-                    await circuit.RefreshAsync(innerProgress).ConfigureAwait(false);
+                    await circuit.RefreshAsync(innerProgress(currentProgress)).ConfigureAwait(false);
 
                     currentProgress += progressPerRefreshStep;
 
-                    await circuit.RefreshSensorsAsync(innerProgress).ConfigureAwait(false);
+                    await circuit.RefreshSensorsAsync(innerProgress(currentProgress)).ConfigureAwait(false);
 
                     currentProgress += progressPerRefreshStep;
 

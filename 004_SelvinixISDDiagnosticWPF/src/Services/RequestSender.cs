@@ -266,10 +266,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
             }
 
             // If any attempt returned Success, earlier exceptions are dropped.
-            // Otherwise any collected exception is thrown, and with none the method returns
-            // normally.
-            if (success != RequestSuccess.Success && exceptionList.Count > 0)
-                throw new AggregateException(exceptionList);
+            // Otherwise the write failed, with any collected exception inside.
+            if (success != RequestSuccess.Success)
+                throw new AggregateException($"Success = {success}", exceptionList);
 
             this.Log(LogLevel.Debug, $"Fertig! (Success = {success}; Versuch {attempt}/{MAX_SEND_ATTEMPTS})");
         }

@@ -162,10 +162,10 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
                 // With no sensors the share is infinite, but the loop never runs, so it is never
                 // used.
                 var progressPerSensor = (1 - currentProgress) / Sensors.Count();
-                var subProgress = new Progress<double>(value => progress?.Report(currentProgress + (value * progressPerSensor)));
+                Func<double, Progress<double>> subProgress = sensorBase => new Progress<double>(value => progress?.Report(sensorBase + (value * progressPerSensor)));
                 foreach (Sensor s in Sensors)
                 {
-                    await s.CommitAsync(subProgress).ConfigureAwait(false);
+                    await s.CommitAsync(subProgress(currentProgress)).ConfigureAwait(false);
                     currentProgress += progressPerSensor;
                     progress?.Report(currentProgress);
                 }

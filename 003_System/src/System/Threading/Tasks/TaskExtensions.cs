@@ -122,13 +122,11 @@ namespace System.Threading.Tasks
                 {
                     using (var source = new CancellationTokenSource())
                     {
-                        // Winning the race does not mean success: a faulted task also completes
-                        // first, and it is not awaited here.
                         if (await Task.WhenAny(task, Task.Delay(timeout, source.Token)) == task)
                         {
                             source.Cancel();
-                            // The result is set even if the task faulted or was cancelled, so its
-                            // exception is not passed on to the caller.
+                            // Awaiting the task passes a fault on to the caller.
+                            await task;
                             completionSource.TrySetResult(1);
                         }
                         else
