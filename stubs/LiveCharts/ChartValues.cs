@@ -1,4 +1,5 @@
-// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry): the values a series shows.
+// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry) that draws nothing:
+// the values a series shows.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -6,7 +7,7 @@ using System.Collections.Specialized;
 namespace LiveCharts
 {
     /// <summary>
-    /// The values of a series: numbers (X is the index), ObservablePoint or DateTimePoint.
+    /// The values of a series.
     /// </summary>
     public interface IChartValues : IList, INotifyCollectionChanged
     {

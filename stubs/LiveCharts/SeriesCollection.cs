@@ -1,4 +1,5 @@
-// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry): the series of a chart.
+// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry) that draws nothing:
+// the series of a chart.
 using System.Collections.ObjectModel;
 using LiveCharts.Wpf;
 

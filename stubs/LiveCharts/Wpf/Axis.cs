@@ -1,14 +1,15 @@
-// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry): a chart axis and its separator.
+// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry) that draws nothing:
+// a chart axis and its separator.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows;
-using LiveCharts.Wpf.Charts.Base;
 
 namespace LiveCharts.Wpf
 {
     /// <summary>
-    /// An axis of a chart: its range (NaN means from the data), label format and separator.
+    /// An axis of a chart: its range (NaN: not set), label format and separator. It is a logical child of its chart
+    /// and the parent of its separator, so their bindings see the chart's DataContext.
     /// </summary>
     public class Axis : FrameworkElement
     {
@@ -16,16 +17,16 @@ namespace LiveCharts.Wpf
             DependencyProperty.Register(nameof(Title), typeof(string), typeof(Axis), new PropertyMetadata(null));
 
         public static readonly DependencyProperty LabelFormatterProperty =
-            DependencyProperty.Register(nameof(LabelFormatter), typeof(Func<double, string>), typeof(Axis), new PropertyMetadata(null, Part_Changed));
+            DependencyProperty.Register(nameof(LabelFormatter), typeof(Func<double, string>), typeof(Axis), new PropertyMetadata(null));
 
         public static readonly DependencyProperty MinValueProperty =
-            DependencyProperty.Register(nameof(MinValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, Part_Changed));
+            DependencyProperty.Register(nameof(MinValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN));
 
         public static readonly DependencyProperty MaxValueProperty =
-            DependencyProperty.Register(nameof(MaxValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, Part_Changed));
+            DependencyProperty.Register(nameof(MaxValue), typeof(double), typeof(Axis), new PropertyMetadata(double.NaN));
 
         public static readonly DependencyProperty ShowLabelsProperty =
-            DependencyProperty.Register(nameof(ShowLabels), typeof(bool), typeof(Axis), new PropertyMetadata(true, Part_Changed));
+            DependencyProperty.Register(nameof(ShowLabels), typeof(bool), typeof(Axis), new PropertyMetadata(true));
 
         public static readonly DependencyProperty SeparatorProperty =
             DependencyProperty.Register(nameof(Separator), typeof(Separator), typeof(Axis), new PropertyMetadata(null, Separator_Changed));
@@ -69,16 +70,6 @@ namespace LiveCharts.Wpf
         protected override IEnumerator LogicalChildren =>
             (Separator == null ? new object[0] : new object[] { Separator }).GetEnumerator();
 
-        internal void Invalidate()
-        {
-            (Parent as Chart)?.InvalidateVisual();
-        }
-
-        private static void Part_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((Axis)d).Invalidate();
-        }
-
         private static void Separator_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var axis = (Axis)d;
@@ -91,28 +82,21 @@ namespace LiveCharts.Wpf
             {
                 axis.AddLogicalChild(e.NewValue);
             }
-
-            axis.Invalidate();
         }
     }
 
     /// <summary>
-    /// The separator of an axis: the distance between two labels (NaN: only the ends are labelled).
+    /// The separator of an axis: the distance between two labels (NaN: not set).
     /// </summary>
     public class Separator : FrameworkElement
     {
         public static readonly DependencyProperty StepProperty =
-            DependencyProperty.Register(nameof(Step), typeof(double), typeof(Separator), new PropertyMetadata(double.NaN, Step_Changed));
+            DependencyProperty.Register(nameof(Step), typeof(double), typeof(Separator), new PropertyMetadata(double.NaN));
 
         public double Step
         {
             get { return (double)GetValue(StepProperty); }
             set { SetValue(StepProperty, value); }
-        }
-
-        private static void Step_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            (((Separator)d).Parent as Axis)?.Invalidate();
         }
     }
 

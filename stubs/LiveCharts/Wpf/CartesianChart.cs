@@ -1,4 +1,5 @@
-// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry): a chart with X and Y axes.
+// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry) that draws nothing:
+// a chart with X and Y axes.
 using LiveCharts.Wpf.Charts.Base;
 
 namespace LiveCharts.Wpf

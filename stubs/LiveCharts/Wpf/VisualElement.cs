@@ -1,32 +1,28 @@
-// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry): an element shown at a chart position.
+// Stand-in for the LiveCharts 0.9 chart library (not served by the package registry) that draws nothing:
+// an element at a chart position.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
-using LiveCharts.Wpf.Charts.Base;
 
 namespace LiveCharts.Wpf
 {
     /// <summary>
-    /// Shows <see cref="UIElement"/> at (<see cref="X"/>, <see cref="Y"/>) on the axes
-    /// <see cref="AxisX"/> and <see cref="AxisY"/>. HorizontalAlignment Right puts it right of the
-    /// point, Left left of it; VerticalAlignment Bottom below it, Top above it; Margin shifts it.
+    /// Holds <see cref="UIElement"/> for the position (<see cref="X"/>, <see cref="Y"/>) on the Y axis
+    /// <see cref="AxisY"/>; the stand-in does not show it.
     /// </summary>
     public class VisualElement : FrameworkElement
     {
         public static readonly DependencyProperty XProperty =
-            DependencyProperty.Register(nameof(X), typeof(double), typeof(VisualElement), new PropertyMetadata(0d, Position_Changed));
+            DependencyProperty.Register(nameof(X), typeof(double), typeof(VisualElement), new PropertyMetadata(0d));
 
         public static readonly DependencyProperty YProperty =
-            DependencyProperty.Register(nameof(Y), typeof(double), typeof(VisualElement), new PropertyMetadata(0d, Position_Changed));
-
-        public static readonly DependencyProperty AxisXProperty =
-            DependencyProperty.Register(nameof(AxisX), typeof(int), typeof(VisualElement), new PropertyMetadata(0, Position_Changed));
+            DependencyProperty.Register(nameof(Y), typeof(double), typeof(VisualElement), new PropertyMetadata(0d));
 
         public static readonly DependencyProperty AxisYProperty =
-            DependencyProperty.Register(nameof(AxisY), typeof(int), typeof(VisualElement), new PropertyMetadata(0, Position_Changed));
+            DependencyProperty.Register(nameof(AxisY), typeof(int), typeof(VisualElement), new PropertyMetadata(0));
 
         public static readonly DependencyProperty UIElementProperty =
-            DependencyProperty.Register(nameof(UIElement), typeof(UIElement), typeof(VisualElement), new PropertyMetadata(null, UIElement_Changed));
+            DependencyProperty.Register(nameof(UIElement), typeof(UIElement), typeof(VisualElement), new PropertyMetadata(null));
 
         public double X
         {
@@ -40,12 +36,6 @@ namespace LiveCharts.Wpf
             set { SetValue(YProperty, value); }
         }
 
-        public int AxisX
-        {
-            get { return (int)GetValue(AxisXProperty); }
-            set { SetValue(AxisXProperty, value); }
-        }
-
         public int AxisY
         {
             get { return (int)GetValue(AxisYProperty); }
@@ -56,16 +46,6 @@ namespace LiveCharts.Wpf
         {
             get { return (UIElement)GetValue(UIElementProperty); }
             set { SetValue(UIElementProperty, value); }
-        }
-
-        private static void Position_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            (((VisualElement)d).Parent as Chart)?.InvalidateVisual();
-        }
-
-        private static void UIElement_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            (((VisualElement)d).Parent as Chart)?.UpdateParts();
         }
     }
 
