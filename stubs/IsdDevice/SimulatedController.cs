@@ -21,7 +21,8 @@ namespace IsdDevice
 {
     /// <summary>
     /// In-memory diagnostic controller: circuit lengths (two blocks), circuit and sensor texts,
-    /// sensor data and door counts, configuration, clock, teach and error logs and SCR data.
+    /// sensor data and door counts, configuration and SCR data. The teach and error logs and the
+    /// clock are not kept: the app's CommunicationService reads those.
     /// </summary>
     public class SimulatedController : ICommunicationService
     {
@@ -33,11 +34,6 @@ namespace IsdDevice
         private readonly Dictionary<int, byte[]> _texts = new Dictionary<int, byte[]>();
         // Sensors by address ((circuit << 5) | sensor): 27 data bytes and the door count.
         private readonly Dictionary<int, SensorState> _sensors = new Dictionary<int, SensorState>();
-        private readonly byte[][] _teachLog = EmptySlots(Bounds.MaximumTeachDataCount, 6);
-        private readonly byte[][] _errorLog = EmptySlots(Bounds.MaximumErrorDataCount, 8);
-        // Slot of the newest record; the first record goes to slot 0.
-        private int _teachPosition = Bounds.MaximumTeachDataCount - 1;
-        private int _errorPosition = Bounds.MaximumErrorDataCount - 1;
         private bool _isConnected = true;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -63,12 +59,12 @@ namespace IsdDevice
         /// </summary>
         public byte[] Configuration { get; set; }
 
-        public DateTime Clock { get; set; }
-
         /// <summary>
-        /// Only a controller with a safety relay answers the SCR requests.
+        /// Only a controller with a safety relay (device 5 to 8 in the configuration) answers the
+        /// SCR requests.
         /// </summary>
-        public bool IsScrDevice { get; set; }
+        private bool IsScrDevice => Configuration != null &&
+            (DiagnosticDevice)Configuration[Configuration.Length == 48 ? 15 : 0] is >= DiagnosticDevice.ScrDiWithIoLink and <= DiagnosticDevice.ScrDiWithIoLinkUsbNfc8PNP;
 
         /// <summary>
         /// The 42 bytes of SCR service data.
@@ -140,30 +136,6 @@ namespace IsdDevice
             }
         }
 
-        /// <summary>
-        /// Stores a 6-byte teach record in the next slot of the ring buffer.
-        /// </summary>
-        public void AddTeachRecord(byte[] record)
-        {
-            lock (_lock)
-            {
-                _teachPosition = (_teachPosition + 1) % Bounds.MaximumTeachDataCount;
-                _teachLog[_teachPosition] = record;
-            }
-        }
-
-        /// <summary>
-        /// Stores an 8-byte error record in the next slot of the ring buffer.
-        /// </summary>
-        public void AddErrorRecord(byte[] record)
-        {
-            lock (_lock)
-            {
-                _errorPosition = (_errorPosition + 1) % Bounds.MaximumErrorDataCount;
-                _errorLog[_errorPosition] = record;
-            }
-        }
-
         public Task ConnectAsync() => Task.FromResult(IsConnected = true);
 
         public void Disconnect() => IsConnected = false;
@@ -198,11 +170,7 @@ namespace IsdDevice
         public Task<uint> GetDoorOpenCountAsync(DoorOpenCountReadRequest request) =>
             Read(request, content => (uint)((content[0] << 24) | (content[1] << 16) | (content[2] << 8) | content[3]));
 
-        /// <summary>
-        /// Six BCD bytes [s, m, h, D, M, Y], taken as they come.
-        /// </summary>
-        public Task<DateTime> GetTimestampAsync() =>
-            Read(new TimestampReadRequest(), content => (DateTime)new TimeStamp { Bytes = content.Take(6).ToArray() });
+        public Task<DateTime> GetTimestampAsync() => throw new NotSupportedException();
 
         public Task SendRequestAsync(IWriteRequest request)
         {
@@ -217,83 +185,9 @@ namespace IsdDevice
             });
         }
 
-        /// <summary>
-        /// Reads the newest records first, counting the position down (wrapping below 0) until the
-        /// records since <paramref name="lastPosition"/> or the whole buffer are read, and stops at
-        /// an empty slot.
-        /// </summary>
-        public async Task<TeachDataResult> GetTeachDataAsync(int? lastPosition = null, IProgress<double> progress = null)
-        {
-            const int max = Bounds.MaximumTeachDataCount;
-            progress?.Report(0);
-            int position = await GetByteAsync(new TeachDataPositionReadRequest()).ConfigureAwait(false);
-            position = position > max ? 0 : position;
+        public Task<TeachDataResult> GetTeachDataAsync(int? lastPosition = null, IProgress<double> progress = null) => throw new NotSupportedException();
 
-            var count = lastPosition.HasValue ? (((position - lastPosition.Value) % max) + max) % max : max;
-            var teachData = new List<TeachData>();
-            for (int current = position, done = 0; done < count; done++, current = current == 0 ? max - 1 : current - 1)
-            {
-                var content = await GetBytesAsync(new TeachDataReadRequest { Position = (byte)current }).ConfigureAwait(false);
-                if (content.Skip(1).All(b => b == 0xFF))
-                {
-                    break;
-                }
-
-                teachData.Add(TeachData.FromBytes(content));
-                progress?.Report((done + 1.0) / count);
-            }
-
-            progress?.Report(1);
-            return new TeachDataResult(position, teachData);
-        }
-
-        /// <summary>
-        /// Reads the whole error buffer from the newest record down; single empty slots are
-        /// skipped, the third empty slot in a row ends the read. A failure ends up in the result.
-        /// </summary>
-        public async Task<ErrorDataResult> GetErrorDataAsync(IProgress<double> progress = null)
-        {
-            const int max = Bounds.MaximumErrorDataCount;
-            progress?.Report(0);
-            var errorData = new List<ErrorData>();
-            Exception exception = null;
-            try
-            {
-                var bytes = await GetBytesAsync(new ErrorDataPositionReadRequest()).ConfigureAwait(false);
-                var position = (bytes[0] << 8) | bytes[1];
-                position = position >= max ? 0 : position;
-
-                var emptyCount = 0;
-                for (int current = position, done = 0; done < max; done++, current = current == 0 ? max - 1 : current - 1)
-                {
-                    var content = await GetBytesAsync(new ErrorDataReadRequest { Position = (ushort)current }).ConfigureAwait(false);
-                    if (content.All(b => b == 0xFF))
-                    {
-                        if (++emptyCount > 2)
-                        {
-                            break;
-                        }
-                    }
-                    else
-                    {
-                        emptyCount = 0;
-                        var record = ErrorData.FromBytes(content);
-                        record.Position = current;
-                        errorData.Add(record);
-                    }
-
-                    progress?.Report((done + 1.0) / max);
-                }
-
-                progress?.Report(1);
-            }
-            catch (Exception ex)
-            {
-                exception = ex;
-            }
-
-            return new ErrorDataResult(errorData, exception);
-        }
+        public Task<ErrorDataResult> GetErrorDataAsync(IProgress<double> progress = null) => throw new NotSupportedException();
 
         private Task<T> Read<T>(IReadRequest request, Func<byte[], T> decode)
         {
@@ -362,19 +256,6 @@ namespace IsdDevice
                         var offset = Configuration.Length == 48 ? 32 : 23;
                         Array.Copy(data, 0, Configuration, offset, Math.Min(data.Length, Configuration.Length - offset));
                         return null;
-                    case RequestCommand.ReadTimestamp:
-                        return ((TimeStamp)Clock).Bytes;
-                    case RequestCommand.WriteTimestamp:
-                        Clock = new TimeStamp { Bytes = data };
-                        return null;
-                    case RequestCommand.ReadTeachDataPosition:
-                        return new[] { (byte)_teachPosition };
-                    case RequestCommand.ReadTeachData:
-                        return _teachLog[address];
-                    case RequestCommand.ReadErrorDataPosition:
-                        return new[] { (byte)(_errorPosition >> 8), (byte)_errorPosition };
-                    case RequestCommand.ReadErrorData:
-                        return _errorLog[address];
                     case RequestCommand.ReadScrServiceData when IsScrDevice:
                         return ScrServiceData;
                     case RequestCommand.ReadSafetyRelaySwitchCycleAndFeedbackCircuitData when IsScrDevice:
@@ -395,9 +276,6 @@ namespace IsdDevice
             _sensors.TryGetValue(address, out var sensor) ? sensor : throw new TimeoutException($"Kein Sensor an Adresse 0x{address:X4}.");
 
         private static int Key(RequestCommand readCommand, int address) => ((byte)readCommand << 16) | address;
-
-        private static byte[][] EmptySlots(int count, int size) =>
-            Enumerable.Range(0, count).Select(_ => Enumerable.Repeat((byte)0xFF, size).ToArray()).ToArray();
 
         private sealed class SensorState
         {

@@ -160,46 +160,42 @@ namespace Selvinix.ISD.Diagnostic.Tests
             device.AddSensor(0, "S1", "", Data());
             var circuits = (await new CircuitService(device).GetCircuitsAsync(null)).Circuits.ToList();
             var sensor = circuits[0].Sensors[0];
-            var pauseCalls = 0;
-            var pauseOnce = 0;
-            var refreshed = new BlockingCollection<(float Temperature, int PauseCalls)>();
+            var paused = false;
+            var temperatures = new BlockingCollection<float>();
             sensor.PropertyChanged += (s, e) =>
             {
-                if (e.PropertyName != nameof(Sensor.Data))
+                if (e.PropertyName == nameof(Sensor.Data))
                 {
-                    return;
-                }
-
-                refreshed.Add((sensor.Data.Temperature, pauseCalls));
-                if (sensor.Data.Temperature == 20f)
-                {
-                    // Still in the first pass: the next pass is paused, the one after reads 30.
-                    pauseOnce = 1;
-                    device.SetSensorData(0, 0, Data(temperature: 30f));
+                    temperatures.Add(sensor.Data.Temperature);
                 }
             };
-            var scrData = new TaskCompletionSource<ScrServiceData>();
+            var passes = new BlockingCollection<ScrServiceData>();
             var scrCounts = new TaskCompletionSource<ScrCountsResult>();
-            var service = new DataRefreshService(
-                circuits,
-                () => { Interlocked.Increment(ref pauseCalls); return Interlocked.CompareExchange(ref pauseOnce, 0, 1) == 1; },
-                new ScrServiceDataService(device, new ConfigurationService(device)));
-            service.ScrServiceDataReceived += (s, data) => scrData.TrySetResult(data);
+            var service = new DataRefreshService(circuits, () => Volatile.Read(ref paused), new ScrServiceDataService(device, new ConfigurationService(device)));
+            service.ScrServiceDataReceived += (s, data) => passes.Add(data);
             service.ScrCountsReceived += (s, counts) => scrCounts.TrySetResult(counts);
 
             device.SetSensorData(0, 0, Data(temperature: 20f));
+            device.SetDoorCount(0, 0, 9);
             service.Start();
 
-            Assert.Equal((20f, 1), Next(refreshed));
-            Assert.Equal((30f, 3), Next(refreshed));
-            Assert.Equal(0x0BAD, (await scrData.Task.WaitAsync(TimeSpan.FromSeconds(15))).ErrorCodeA);
+            Assert.Equal(0x0BAD, Next(passes).ErrorCodeA);
+            Assert.Equal((20f, 9u), (Next(temperatures), sensor.Openings));
             Assert.Equal(1234u, (await scrCounts.Task.WaitAsync(TimeSpan.FromSeconds(15))).SafetyRelaySwitchCycleCount);
 
+            // The next pass starts two seconds after the first one ended, so it is paused.
+            Volatile.Write(ref paused, true);
+            device.SetSensorData(0, 0, Data(temperature: 30f));
+            Next(passes);
+            Assert.Empty(temperatures);
+            Volatile.Write(ref paused, false);
+            Assert.Equal(30f, Next(temperatures));
+
             service.Stop();
-            var callsAtStop = Volatile.Read(ref pauseCalls);
-            await Task.Delay(TimeSpan.FromSeconds(3));
             Assert.False(service.IsRunning);
-            Assert.Equal(callsAtStop, Volatile.Read(ref pauseCalls));
+            device.SetSensorData(0, 0, Data(temperature: 40f));
+            await Task.Delay(TimeSpan.FromSeconds(3));
+            Assert.Empty(temperatures);
         }
 
         [Fact]
@@ -367,7 +363,6 @@ namespace Selvinix.ISD.Diagnostic.Tests
             return new SimulatedController
             {
                 Configuration = LongConfiguration(DiagnosticDevice.ScrDiWithIoLinkUsbNfc, 1),
-                IsScrDevice = true,
                 ScrServiceData = serviceData,
                 SwitchCycleCount = 1234,
                 ExternalFeedbackCircuitCount = 7,

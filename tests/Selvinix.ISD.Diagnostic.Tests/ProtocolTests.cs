@@ -11,6 +11,7 @@ using Selvinix.ISD.Diagnostic.Requests;
 using Selvinix.ISD.Diagnostic.Services;
 using Selvinix.ISD.Diagnostic.Structures;
 using Selvinix.ISD.Diagnostic.WPF.Services;
+using Selvinix.Utilities;
 using Xunit;
 
 namespace Selvinix.ISD.Diagnostic.Tests
@@ -47,7 +48,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
             using var subscription = responses.Subscribe(packets.Add);
 
             link.Reply(new byte[] { 0x00, 0x13 }.Concat(TextReply).ToArray());
-            var ack = new AckPacket(6, RequestSuccess.Busy).GetBytes();
+            var ack = Reply(6, RequestSuccess.Busy);
             link.Reply(ack.Take(4).ToArray());
             link.Reply(ack.Skip(4).ToArray());
             var corrupt = TextReply.ToArray();
@@ -81,13 +82,13 @@ namespace Selvinix.ISD.Diagnostic.Tests
             using var subscription = responses.Subscribe(subject);
             var sender = new RequestSender(link, subject) { Timeout = TimeSpan.FromSeconds(15) };
 
-            answers.Enqueue(number => new ResponsePacket(number, RequestSuccess.Success, new byte[] { 0x54, 0xFC, 0x72 }).GetBytes());
+            answers.Enqueue(number => Reply(number, RequestSuccess.Success, 0x54, 0xFC, 0x72));
             var read = Assert.IsType<ResponsePacket>(await sender.SendRequestAsync(new SensorNameReadRequest { CircuitNumber = 2, SensorNumber = 3 }));
             Assert.Equal(new byte[] { 0x54, 0xFC, 0x72 }, read.Content);
             Assert.Equal(new byte[] { 0x02, 0x00, 0x43 }, requests[0].Skip(4).Take(3));
 
-            answers.Enqueue(number => new AckPacket(number, RequestSuccess.Busy).GetBytes());
-            answers.Enqueue(number => new AckPacket(number, RequestSuccess.Success).GetBytes());
+            answers.Enqueue(number => Reply(number, RequestSuccess.Busy));
+            answers.Enqueue(number => Reply(number, RequestSuccess.Success));
             await sender.SendRequestAsync(new SensorNameWriteRequest { CircuitNumber = 2, SensorNumber = 3, Name = "Tor" });
             Assert.Equal(3, requests.Count);
             Assert.All(requests.Skip(1), request => Assert.Equal(0x82, request[4]));
@@ -95,14 +96,14 @@ namespace Selvinix.ISD.Diagnostic.Tests
 
             for (var i = 0; i < 10; i++)
             {
-                answers.Enqueue(number => new AckPacket(number, RequestSuccess.Error).GetBytes());
+                answers.Enqueue(number => Reply(number, RequestSuccess.Error));
             }
 
             await Assert.ThrowsAsync<AggregateException>(() => sender.SendRequestAsync(new SensorNameWriteRequest { Name = "Tor" }));
 
             for (var i = 0; i < 10; i++)
             {
-                answers.Enqueue(number => new AckPacket(number, RequestSuccess.Error).GetBytes());
+                answers.Enqueue(number => Reply(number, RequestSuccess.Error));
             }
 
             var error = await Assert.ThrowsAsync<AggregateException>(() => sender.SendRequestAsync(new SensorNameReadRequest()));
@@ -151,6 +152,16 @@ namespace Selvinix.ISD.Diagnostic.Tests
             Assert.Equal(new byte[] { 0x58, 0x59, 0x23, 0x31, 0x12, 0x24 }, stamp.Bytes);
             Assert.Equal(time, (DateTime)new TimeStamp { Bytes = new byte[] { 0x58, 0x59, 0x23, 0x31, 0x12, 0x24 } });
             Assert.Equal(default(DateTime), (DateTime)new TimeStamp { Bytes = new byte[6] });
+        }
+
+        /// <summary>
+        /// A reply frame as the controller sends it.
+        /// </summary>
+        private static byte[] Reply(byte number, RequestSuccess state, params byte[] content)
+        {
+            var frame = new byte[] { 0xFF, 0x00, (byte)(7 + content.Length), number, (byte)state }.Concat(content).ToList();
+            var crc = CRC16.ComputeChecksum(frame);
+            return frame.Concat(new byte[] { (byte)(crc >> 8), (byte)crc, 0x0D, 0x0A }).ToArray();
         }
 
         private static T Next<T>(BlockingCollection<T> items)

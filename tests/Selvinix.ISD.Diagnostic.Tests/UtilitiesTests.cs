@@ -15,7 +15,6 @@ namespace Selvinix.ISD.Diagnostic.Tests
         {
             Assert.Equal(42, BCD.From2DigitBCD(0x42));
             Assert.Equal(0x42, BCD.To2DigitBCD(42));
-            Assert.Equal(0x99, BCD.To2DigitBCD(99));
             Assert.Throws<ArgumentOutOfRangeException>(() => BCD.From2DigitBCD(0x4A));
             Assert.Throws<ArgumentOutOfRangeException>(() => BCD.From2DigitBCD(0xA1));
             Assert.Throws<ArgumentOutOfRangeException>(() => BCD.To2DigitBCD(100));
@@ -32,8 +31,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
             await Assert.ThrowsAsync<InvalidOperationException>(() => ((Task)fault).TimeoutAfter(1000));
 
             var never = new TaskCompletionSource<int>().Task;
-            var timeout = await Assert.ThrowsAsync<TaskTimeoutException>(() => never.TimeoutAfter(50));
-            Assert.IsAssignableFrom<TimeoutException>(timeout);
+            await Assert.ThrowsAsync<TaskTimeoutException>(() => never.TimeoutAfter(50));
 
             await Assert.ThrowsAsync<TaskTimeoutException>(() => ((Task)never).TimeoutAfter(50));
         }

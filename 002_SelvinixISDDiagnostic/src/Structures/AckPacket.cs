@@ -8,19 +8,6 @@ namespace Selvinix.ISD.Diagnostic.Structures
     /// </summary>
     public class AckPacket : IResponsePacket
     {
-        /// <summary>
-        /// Builds a valid acknowledgement for the request with the given number.
-        /// </summary>
-        public AckPacket(byte requestNumber, RequestSuccess state)
-        {
-            Header = ResponseFrame.Header;
-            Length = ResponseFrame.MinimumLength;
-            RequestNumber = requestNumber;
-            State = state;
-            Checksum = ResponseFrame.ComputeChecksum(Header, Length, RequestNumber, State, new byte[0]);
-            EndSequence = new byte[] { 0x0d, 0x0a };
-        }
-
         internal AckPacket(byte header, ushort length, byte requestNumber, RequestSuccess state, ushort checksum, byte[] endSequence)
         {
             Header = header;
@@ -58,14 +45,6 @@ namespace Selvinix.ISD.Diagnostic.Structures
         public bool IsValid()
         {
             return ResponseFrame.IsValid(Header, Length, RequestNumber, State, new byte[0], Checksum, EndSequence);
-        }
-
-        /// <summary>
-        /// Gets the frame of this packet as sent on the wire.
-        /// </summary>
-        public byte[] GetBytes()
-        {
-            return ResponseFrame.GetBytes(Header, Length, RequestNumber, State, new byte[0], Checksum, EndSequence);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 
 using Selvinix.ISD.Diagnostic.Enumerations;
@@ -37,16 +36,6 @@ namespace Selvinix.ISD.Diagnostic.Structures
         /// <returns>An <see cref="AckPacket"/> for a frame of 9 bytes, otherwise a <see cref="ResponsePacket"/>.</returns>
         public static IResponsePacket Parse(byte[] frame)
         {
-            if (frame == null)
-            {
-                throw new ArgumentNullException(nameof(frame));
-            }
-
-            if (frame.Length < MinimumLength + 2)
-            {
-                throw new ArgumentOutOfRangeException(nameof(frame), "Es müssen mindestens 9 Bytes vorhanden sein.");
-            }
-
             var header = frame[0];
             var length = (ushort)((frame[1] << 8) | frame[2]);
             var requestNumber = frame[3];
@@ -66,15 +55,6 @@ namespace Selvinix.ISD.Diagnostic.Structures
         internal static ushort ComputeChecksum(byte header, ushort length, byte requestNumber, RequestSuccess state, byte[] content)
         {
             return CRC16.ComputeChecksum(new byte[] { header, (byte)(length >> 8), (byte)length, requestNumber, (byte)state }.Concat(content));
-        }
-
-        internal static byte[] GetBytes(byte header, ushort length, byte requestNumber, RequestSuccess state, byte[] content, ushort checksum, byte[] endSequence)
-        {
-            return new byte[] { header, (byte)(length >> 8), (byte)length, requestNumber, (byte)state }
-                .Concat(content)
-                .Concat(new byte[] { (byte)(checksum >> 8), (byte)checksum })
-                .Concat(endSequence)
-                .ToArray();
         }
 
         internal static bool IsValid(byte header, ushort length, byte requestNumber, RequestSuccess state, byte[] content, ushort checksum, byte[] endSequence)

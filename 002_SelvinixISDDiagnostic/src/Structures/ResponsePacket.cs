@@ -1,5 +1,3 @@
-using System;
-
 using Selvinix.ISD.Diagnostic.Enumerations;
 
 namespace Selvinix.ISD.Diagnostic.Structures
@@ -10,30 +8,6 @@ namespace Selvinix.ISD.Diagnostic.Structures
     /// </summary>
     public class ResponsePacket : IResponsePacket
     {
-        /// <summary>
-        /// Builds a valid reply carrying <paramref name="content"/> (at least one byte).
-        /// </summary>
-        public ResponsePacket(byte requestNumber, RequestSuccess state, byte[] content)
-        {
-            if (content == null)
-            {
-                throw new ArgumentNullException(nameof(content));
-            }
-
-            if (content.Length == 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(content), "Eine Antwort ohne Inhalt ist ein AckPacket.");
-            }
-
-            Header = ResponseFrame.Header;
-            Length = (ushort)(ResponseFrame.MinimumLength + content.Length);
-            RequestNumber = requestNumber;
-            State = state;
-            Content = content;
-            Checksum = ResponseFrame.ComputeChecksum(Header, Length, RequestNumber, State, Content);
-            EndSequence = new byte[] { 0x0d, 0x0a };
-        }
-
         internal ResponsePacket(byte header, ushort length, byte requestNumber, RequestSuccess state, byte[] content, ushort checksum, byte[] endSequence)
         {
             Header = header;
@@ -77,14 +51,6 @@ namespace Selvinix.ISD.Diagnostic.Structures
         public bool IsValid()
         {
             return ResponseFrame.IsValid(Header, Length, RequestNumber, State, Content, Checksum, EndSequence);
-        }
-
-        /// <summary>
-        /// Gets the frame of this packet as sent on the wire.
-        /// </summary>
-        public byte[] GetBytes()
-        {
-            return ResponseFrame.GetBytes(Header, Length, RequestNumber, State, Content, Checksum, EndSequence);
         }
     }
 }

@@ -17,9 +17,6 @@ namespace Selvinix.ISD.Diagnostic.WPF.Helpers
         /// <param name="limit">The maximum number of items.</param>
         public LimitedObservableCollection(int limit)
         {
-            if (limit < 1)
-                throw new ArgumentOutOfRangeException(nameof(limit));
-
             Limit = limit;
         }
 
