@@ -178,10 +178,6 @@ namespace Selvinix.ISD.Diagnostic.WPF.Behaviors
         /// <param name="e">Debuginformationen über die Änderung der Eigenschaft.</param>
         private static void Sensor_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Änderungen der Messdaten ignorieren.
-            if (e.PropertyName == nameof(SensorViewModel.Data))
-                return;
-
             var sensor = (SensorViewModel) sender;
             // Only sensors registered through Sensors_Changed or the collection handler are in the
             // map. Any other sender makes the indexer throw KeyNotFoundException.

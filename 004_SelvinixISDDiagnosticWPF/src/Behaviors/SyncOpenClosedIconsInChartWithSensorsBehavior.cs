@@ -115,8 +115,8 @@ namespace Selvinix.ISD.Diagnostic.WPF.Behaviors
 			var sensorCollection = GetSensors(chart);
 			chart.VisualElements.Clear();
 
-			// A null sensor collection throws here, since Any is called without a check.
-			if (sensorCollection.Any())
+			// A null sensor collection (the binding cleared) counts as empty and leaves no icons.
+			if (sensorCollection != null && sensorCollection.Any())
 			{
 				chart.VisualElements.AddRange(sensorCollection.Select(sensor =>
 				{

@@ -239,12 +239,11 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
                     case 1: // Discard changes
                         return true;
 
-                    case 2: // Cancel
+                    default: // Cancel, or the question dismissed (-1)
                         return false;
                 }
             }
 
-            // Also reached for any dialog answer other than 0, 1 or 2.
             return true;
         }
 

@@ -59,11 +59,11 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
             DialogService = dialogService ?? throw new ArgumentNullException(nameof(dialogService));
             SRFErrorCollectionService = srfErrorCollectionService ?? throw new ArgumentNullException(nameof(srfErrorCollectionService));
 
-            Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorDataWindowViewModel.Title");
+            Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorDataWindowViewModel.Title", "count", $"{ErrorData.Count}");
 
             Tx.DictionaryChanged += (sender, e) =>
                                     {
-                                        Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorDataWindowViewModel.Title");
+                                        Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorDataWindowViewModel.Title", "count", $"{ErrorData.Count}");
                                     };
 
             RefreshErrorDataCommand = new RelayCommand(RefreshErrorDataAsync,

@@ -292,8 +292,8 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
                 double currentProgress = 0.0;
                 // Each circuit commit and each sensor commit counts as one step. For example, 2
-                // selected circuits with 3 and 5 sensors give 10 steps of 0.1 each. With nothing
-                // selected the divisor is 0 and the result is infinity, but the loop never runs.
+                // selected circuits with 3 and 5 sensors give 10 steps of 0.1 each. CanOK needs a
+                // selected circuit, so the divisor is never 0.
                 double progressPerStep = 1.0 / (SelectedCircuits.Count() + SelectedCircuits.Sum(c => c.Sensors.Length));
                 // A commit's own progress from 0 to 1 is scaled into the share of its current
                 // step. currentProgress is read at the time each callback runs.
@@ -368,7 +368,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
         /// <returns></returns>
         private bool CanOK(object parameter)
         {
-            return !IsBusy;
+            return SelectedCircuits.Any() && !IsBusy;
         }
 
         /// <summary>

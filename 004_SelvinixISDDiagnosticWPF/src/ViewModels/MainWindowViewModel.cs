@@ -267,36 +267,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
 						await MachineInfoViewModel.RefreshCircuitsAsync(progress);
 
-						// After the reload the master holds every circuit. Each detached window
-						// gets back, by ID, the fresh objects for the circuits it showed before,
-						// and those move out of the master.
-						var otherInstances = _instances.Where(instance => instance != this).ToArray();
-
-						foreach (var otherInstance in otherInstances)
-						{
-							var circuitIDs = otherInstance.MachineInfoViewModel.Circuits.Select(c => c.ID).ToList();
-
-							otherInstance.MachineInfoViewModel.Circuits.Clear();
-
-							foreach (var circuit in MachineInfoViewModel.Circuits.ToArray())
-							{
-								if (circuitIDs.Contains(circuit.ID))
-								{
-									otherInstance.MachineInfoViewModel.Circuits.Add(circuit);
-									MachineInfoViewModel.Circuits.Remove(circuit);
-									// Each remembered ID is used once, so if the master holds
-									// duplicate IDs, only the first match moves.
-									circuitIDs.Remove(circuit.ID);
-								}
-							}
-						}
-
-						// A detached window whose circuits no longer exist on the device is asked
-						// to close.
-						foreach (var otherInstance in otherInstances.Where(instance => !instance.MachineInfoViewModel.Circuits.Any()).ToArray())
-						{
-							otherInstance.OnCloseRequested();
-						}
+						RedistributeCircuitsToDetachedWindows();
 					}
 
 					await MachineInfoViewModel.RefreshTimestampAsync();
@@ -324,6 +295,40 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 				_errorDataWindowViewModel?.Close();
 				_teachDataWindowViewModel?.Close();
 				_configurationWindowViewModel?.Close();
+			}
+		}
+
+		/// <summary>
+		/// After a reload the master holds every circuit. Each detached window gets back, by ID, the
+		/// fresh objects for the circuits it showed before, and those move out of the master.
+		/// </summary>
+		private void RedistributeCircuitsToDetachedWindows()
+		{
+			var otherInstances = _instances.Where(instance => instance != this).ToArray();
+
+			foreach (var otherInstance in otherInstances)
+			{
+				var circuitIDs = otherInstance.MachineInfoViewModel.Circuits.Select(c => c.ID).ToList();
+
+				otherInstance.MachineInfoViewModel.Circuits.Clear();
+
+				foreach (var circuit in MachineInfoViewModel.Circuits.ToArray())
+				{
+					if (circuitIDs.Contains(circuit.ID))
+					{
+						otherInstance.MachineInfoViewModel.Circuits.Add(circuit);
+						MachineInfoViewModel.Circuits.Remove(circuit);
+						// Each remembered ID is used once, so if the master holds duplicate IDs,
+						// only the first match moves.
+						circuitIDs.Remove(circuit.ID);
+					}
+				}
+			}
+
+			// A detached window whose circuits no longer exist on the device is asked to close.
+			foreach (var otherInstance in otherInstances.Where(instance => !instance.MachineInfoViewModel.Circuits.Any()).ToArray())
+			{
+				otherInstance.OnCloseRequested();
 			}
 		}
 
@@ -540,9 +545,10 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 					}
 				});
 
-				// Unlike the connect path, this neither redistributes circuits to detached windows
-				// nor disconnects on failure.
+				// Unlike the connect path, this does not disconnect on failure.
 				await MachineInfoViewModel.RefreshCircuitsAsync(progress);
+
+				RedistributeCircuitsToDetachedWindows();
 			}
 			catch (Exception ex)
 			{

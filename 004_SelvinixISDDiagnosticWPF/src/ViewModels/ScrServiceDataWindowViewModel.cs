@@ -130,6 +130,8 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
                     // Setting the counter to 0 locally disables the reset command right away,
                     // because the setter triggers a command re-query.
                     ExternalFeedbackCircuitSwitchCycleCount = 0;
+                    // The read-back returns at once while busy, so it takes the busy state over.
+                    IsBusy = false;
                     await LoadScrServiceDataAsync();
                 }
             }

@@ -168,9 +168,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
         private bool CanRefreshTeachData(object parameter)
         {
-            // The command is enabled by the connection state alone. A refresh already running does
-            // not disable it.
-            return CommunicationService.IsConnected;
+            // Refresh requires a connected device and no read in progress.
+            return CommunicationService.IsConnected
+                   && !IsBusy;
         }
 
         protected IDialogService DialogService { get; }
