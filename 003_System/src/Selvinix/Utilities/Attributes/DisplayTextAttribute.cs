@@ -1,9 +1,10 @@
 using System;
+using Selvinix.Utilities.Providers;
 
 namespace Selvinix.Utilities.Attributes
 {
     /// <summary>
-    /// Gibt einem Feld den Schlüssel seines lokalisierten Anzeigetexts und den Provider, der ihn liefert.
+    /// Gibt einem Feld einen lokalisierten Anzeigetext, den der angegebene Provider liefert.
     /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
     public class DisplayTextAttribute : Attribute
@@ -17,5 +18,14 @@ namespace Selvinix.Utilities.Attributes
         public string Key { get; }
 
         public Type ProviderType { get; }
+
+        /// <summary>
+        /// Liefert den Text vom Provider, der auch intern sein darf.
+        /// </summary>
+        public string GetText()
+        {
+            var provider = (ILocalizedTextProvider)Activator.CreateInstance(ProviderType, nonPublic: true);
+            return provider.GetLocalizedText(Key);
+        }
     }
 }
