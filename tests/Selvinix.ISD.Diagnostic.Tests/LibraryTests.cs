@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,6 +15,9 @@ using Selvinix.ISD.Diagnostic.Models.SavedState;
 using Selvinix.ISD.Diagnostic.Results;
 using Selvinix.ISD.Diagnostic.Services;
 using Selvinix.ISD.Diagnostic.Structures;
+using Selvinix.ISD.Diagnostic.WPF.Helpers;
+using Selvinix.Utilities.Attributes;
+using Unclassified.TxLib;
 using Xunit;
 using Circuit = Selvinix.ISD.Diagnostic.Models.Circuit;
 using Sensor = Selvinix.ISD.Diagnostic.Models.Sensor;
@@ -23,6 +27,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
     /// <summary>
     /// The library's jobs through its own classes, on the controller stand-in.
     /// </summary>
+    [Collection("Tx")]
     public class LibraryTests
     {
         private static readonly Encoding Latin1 = Encoding.GetEncoding(Parameters.CodePage);
@@ -35,7 +40,8 @@ namespace Selvinix.ISD.Diagnostic.Tests
             device.AddSensor(2, "Tür vorne", "oben", Data());
             device.AddSensor(2, "Tür hinten", "unten", Data(DiagnosticFlags.TriggerDetected));
             device.SetDoorCount(2, 1, 17);
-            device.AddSensor(4, "Klappe", "", Data());
+            device.AddSensor(4, "Klappe", "", Data(DiagnosticFlags.TriggerDetected));
+            device.AddSensor(4, "Deckel", "", Data(DiagnosticFlags.OssdDiagnosisError));
 
             var reports = new ConcurrentQueue<double>();
             var result = await new CircuitService(device).GetCircuitsAsync(new Progress<double>(reports.Enqueue));
@@ -54,6 +60,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
             Assert.False(second.IsOpen);
             Assert.True(second.IsPreviousSensorOpen);
             Assert.False(circuit.Sensors[0].IsPreviousSensorOpen);
+            Assert.Equal((false, true), (circuit.Sensors[0].HasNextSensorOssdError, result.Circuits.Last().Sensors[0].HasNextSensorOssdError));
             Assert.False(circuit.IsDirty || circuit.Sensors.Any(s => s.IsDirty));
         }
 
@@ -105,6 +112,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
             var circuit = await LoadSingleCircuit(device);
             var sensor = circuit.Sensors[0];
             circuit.Name = "Neu";
+            circuit.Info = "Neu";
             sensor.Name = "Neu";
 
             var clone = circuit.Clone();
@@ -113,11 +121,11 @@ namespace Selvinix.ISD.Diagnostic.Tests
             Assert.NotSame(sensor, clone.Sensors[0]);
             clone.Info = "nur im Klon";
             clone.Sensors[0].Position = "nur im Klon";
-            Assert.Equal(("Info", "P1"), (circuit.Info, sensor.Position));
+            Assert.Equal(("Neu", "P1"), (circuit.Info, sensor.Position));
 
             await circuit.RevertAsync();
             await sensor.RevertAsync();
-            Assert.Equal(("Kreis", "S1"), (circuit.Name, sensor.Name));
+            Assert.Equal(("Kreis", "Info", "S1"), (circuit.Name, circuit.Info, sensor.Name));
             Assert.False(circuit.IsDirty || sensor.IsDirty);
             Assert.Empty(device.Writes);
         }
@@ -204,6 +212,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
             var single = Configuration.FromBytes(ShortConfiguration(DiagnosticDevice.FieldDevice, 7));
             Assert.Equal((DiagnosticDevice.FieldDevice, "1.02", "B.01", new DateTime(2023, 3, 15), "12345678901"), (single.Device, single.SoftwareVersion, single.HardwareVersion, single.Date, single.OrderNumber));
             Assert.Equal(new byte[] { 7 }, single.CircuitLengths);
+            Assert.Equal("Feldgerät", typeof(DiagnosticDevice).GetField(single.Device.ToString()).GetCustomAttribute<DisplayTextAttribute>().GetText());
 
             var six = Configuration.FromBytes(ShortConfiguration(DiagnosticDevice.UsbNfcIOLink6Circuits, 1, 2, 3, 4, 5, 6));
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, six.CircuitLengths);
@@ -269,13 +278,24 @@ namespace Selvinix.ISD.Diagnostic.Tests
             var refresh = new DataRefreshService(circuits, () => false, new ScrServiceDataService(device, new ConfigurationService(device)));
             var collection = new SRFErrorCollectionService(circuits, refresh);
             var errors = new List<SRFErrorRecord>();
+            var scrErrors = new List<SRFErrorRecord>();
+            var passes = new BlockingCollection<ScrServiceData>();
             collection.NewErrorDetected += (s, e) => errors.Add(e);
+            collection.NewScrErrorDetected += (s, e) => scrErrors.Add(e);
 
             collection.Start();
+            refresh.ScrServiceDataReceived += (s, data) => passes.Add(data);
             device.SetSensorData(3, 0, Data(srfErrorA: 0x0102));
             await sensor.RefreshDataAsync();
             await sensor.RefreshDataAsync();
             Assert.Equal(new SRFErrorRecord { CircuitNumber = 3, SensorNumber = 0, ErrorOutputA = 0x0102 }, Assert.Single(errors));
+
+            // Two refresh passes read the same SCR error: it is reported once.
+            refresh.Start();
+            Next(passes);
+            Next(passes);
+            refresh.Stop();
+            Assert.Equal(new SRFErrorRecord { ErrorOutputA = 0x0BAD }, Assert.Single(scrErrors));
 
             collection.Stop();
             device.SetSensorData(3, 0, Data(srfErrorB: 0x0009));
@@ -322,9 +342,34 @@ namespace Selvinix.ISD.Diagnostic.Tests
             var overlong = Saved(5, 31);
             overlong.Name = new string('n', 40);
             overlong.Info = new string('i', 70);
+            overlong.MachineName = new string('m', 33);
             overlong.Sensors[0].Position = new string('p', 33);
             var loaded = Assert.Single((await Load(new State { Circuits = new[] { overlong } })).Circuits);
-            Assert.Equal((32, 64, 32), (loaded.Name.Length, loaded.Info.Length, loaded.Sensors[0].Position.Length));
+            Assert.Equal((32, 64, 32, 32), (loaded.Name.Length, loaded.Info.Length, loaded.MachineName.Length, loaded.Sensors[0].Position.Length));
+        }
+
+        [Fact]
+        public async Task RenamingWritesTheDefaultPatterns()
+        {
+            using (var texts = File.OpenRead("Texts.txd"))
+            {
+                Tx.LoadFromStream(texts);
+            }
+
+            Tx.SetCulture("de");
+            var device = new SimulatedController();
+            device.AddSensor(1, "", "", Data());
+            var emergencyStop = Data();
+            emergencyStop[3] = (byte)Device.EmergencyStopPattern;
+            device.AddSensor(1, "", "", emergencyStop);
+            var circuit = await LoadSingleCircuit(device);
+
+            await new CircuitAndSensorRenamer().RenameAsync(circuit, null);
+
+            Assert.Equal(
+                new[] { "Diagnosekreis 2", "Info Diagnosekreis 2", "Maschine 2", "Maschinenposition 2", "Sensor 2.01", "Position 2.01", "Not-Halt 2.02", "Position 2.02" },
+                device.Writes.Select(w => Latin1.GetString(w.Data)));
+            Assert.False(circuit.IsDirty || circuit.Sensors.Any(s => s.IsDirty));
         }
 
         private static async Task<State> Load(State state)

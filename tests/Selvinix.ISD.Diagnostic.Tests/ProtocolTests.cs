@@ -12,14 +12,17 @@ using Selvinix.ISD.Diagnostic.Services;
 using Selvinix.ISD.Diagnostic.Structures;
 using Selvinix.ISD.Diagnostic.WPF.Services;
 using Selvinix.Utilities;
+using Unclassified.TxLib;
 using Xunit;
 
 namespace Selvinix.ISD.Diagnostic.Tests
 {
     /// <summary>
     /// The wire protocol: request frames, reply parsing, the app's request sender, and the
-    /// structures read from replies.
+    /// structures read from replies. The Tx dictionary that LibraryTests loads is shared, so the
+    /// two classes do not run in parallel.
     /// </summary>
+    [Collection("Tx")]
     public class ProtocolTests
     {
         /// <summary>
@@ -108,7 +111,7 @@ namespace Selvinix.ISD.Diagnostic.Tests
 
             var error = await Assert.ThrowsAsync<AggregateException>(() => sender.SendRequestAsync(new SensorNameReadRequest()));
             Assert.Equal(10, error.InnerExceptions.Count);
-            Assert.All(error.InnerExceptions, e => Assert.Contains("ErrorReply", e.Message));
+            Assert.All(error.InnerExceptions, e => Assert.Equal(Tx.T("SDI.Diagnostic.WPF:Services.RequestSender.ExceptionMessages.ErrorReply"), e.Message));
             Assert.Empty(answers);
             ((IDisposable)responses).Dispose();
         }
@@ -162,6 +165,22 @@ namespace Selvinix.ISD.Diagnostic.Tests
             var frame = new byte[] { 0xFF, 0x00, (byte)(7 + content.Length), number, (byte)state }.Concat(content).ToList();
             var crc = CRC16.ComputeChecksum(frame);
             return frame.Concat(new byte[] { (byte)(crc >> 8), (byte)crc, 0x0D, 0x0A }).ToArray();
+        }
+
+        [Fact]
+        public void TeachAndErrorLogReadsCarryTheirPositionsAndTheClockIsWrittenInBcd()
+        {
+            Assert.Equal(new byte[] { 0x09, 0x00, 0xC8 }, new TeachDataReadRequest { Position = 200 }.GetPacket().GetBytes().Skip(4).Take(3));
+            Assert.Equal(new byte[] { 0x0B, 0x01, 0x2C }, new ErrorDataReadRequest { Position = 300 }.GetPacket().GetBytes().Skip(4).Take(3));
+
+            var teach = TeachData.FromBytes(new byte[] { 0x43, 0x59, 0x23, 0x31, 0x12, 0x24 });
+            Assert.Equal(0x43, teach.CircuitAndSensorNumber);
+            Assert.Equal(new byte[] { 0x59, 0x23, 0x31, 0x12, 0x24 }, teach.TimestampBytes);
+            Assert.Throws<ArgumentOutOfRangeException>(() => TeachData.FromBytes(new byte[7]));
+
+            var clock = new TimestampWriteRequest { Timestamp = new DateTime(2024, 12, 31, 23, 59, 58) }.GetPacket();
+            Assert.Equal(RequestCommand.WriteTimestamp, clock.Command);
+            Assert.Equal(new byte[] { 0x58, 0x59, 0x23, 0x31, 0x12, 0x24 }, clock.Data);
         }
 
         private static T Next<T>(BlockingCollection<T> items)

@@ -450,6 +450,8 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 					// Reloads without a progress display after renaming everything. The
 					// single-circuit case refreshes just that circuit and its sensors.
 					await MachineInfoViewModel.RefreshCircuitsAsync(null);
+
+					RedistributeCircuitsToDetachedWindows();
 				}
 				else if (result == 1)
 				{
