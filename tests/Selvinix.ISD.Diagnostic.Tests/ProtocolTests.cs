@@ -146,14 +146,10 @@ namespace Selvinix.ISD.Diagnostic.Tests
         }
 
         [Fact]
-        public void TimeStampConvertsBothWaysInBcd()
+        public void TimeStampIsReadFromBcd()
         {
-            var time = new DateTime(2024, 12, 31, 23, 59, 58);
-
-            TimeStamp stamp = time;
-
-            Assert.Equal(new byte[] { 0x58, 0x59, 0x23, 0x31, 0x12, 0x24 }, stamp.Bytes);
-            Assert.Equal(time, (DateTime)new TimeStamp { Bytes = new byte[] { 0x58, 0x59, 0x23, 0x31, 0x12, 0x24 } });
+            // The write direction is checked through TimestampWriteRequest.
+            Assert.Equal(new DateTime(2024, 12, 31, 23, 59, 58), (DateTime)new TimeStamp { Bytes = new byte[] { 0x58, 0x59, 0x23, 0x31, 0x12, 0x24 } });
             Assert.Equal(default(DateTime), (DateTime)new TimeStamp { Bytes = new byte[6] });
         }
 
