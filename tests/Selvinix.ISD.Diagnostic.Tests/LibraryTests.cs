@@ -204,6 +204,12 @@ namespace Selvinix.ISD.Diagnostic.Tests
             device.SetSensorData(0, 0, Data(temperature: 40f));
             await Task.Delay(TimeSpan.FromSeconds(3));
             Assert.Empty(temperatures);
+
+            // A controller that leaves the relay probe unanswered is still refreshed.
+            device.Configuration = null;
+            service.Start();
+            Assert.Equal(40f, Next(temperatures));
+            service.Stop();
         }
 
         [Fact]

@@ -12,8 +12,8 @@ namespace Selvinix.ISD.Diagnostic.Providers
 		public string GetLocalizedText(string key)
 		{
 			// Looks the key up in the current UI thread's culture, so results change when
-			// CultureInfo.CurrentCulture changes.
-			return LibResources.ResourceManager.GetString(key, CultureInfo.CurrentCulture);
+			// CultureInfo.CurrentUICulture changes.
+			return LibResources.ResourceManager.GetString(key, CultureInfo.CurrentUICulture);
 		}
 	}
 }

@@ -62,10 +62,18 @@ namespace Selvinix.ISD.Diagnostic.Services
                         {
                             int circuitId = 0;
                             var refreshInterval = TimeSpan.FromSeconds(2);
-                            // Probed once per start: a null result means the configured device has
-                            // no relay counters, and the per-pass relay reads are skipped for the
-                            // whole run.
-                            var hasCounts = await ScrServiceDataService.GetCountsAsync().ConfigureAwait(false) != null;
+                            // Probed once per start: a null result or a timeout means the configured
+                            // device has no relay counters, and the per-pass relay reads are skipped
+                            // for the whole run.
+                            var hasCounts = false;
+                            try
+                            {
+                                hasCounts = await ScrServiceDataService.GetCountsAsync().ConfigureAwait(false) != null;
+                            }
+                            catch (TimeoutException)
+                            {
+                                this.Log(LogLevel.Error, "Timeout beim Abfragen der Relais-Zähler");
+                            }
 
                             while (!cancellationToken.IsCancellationRequested)
                             {
@@ -133,11 +141,18 @@ namespace Selvinix.ISD.Diagnostic.Services
                                     {
                                         // Die ZählerData (Kreis und Feedback) können wir nach eigenen Regeln abfragen und ans UI delegieren,
                                         // denn dieser Dienst hier dient hauptsächlich für die Sensoren + Öffnungsanzahl...
-                                        var data = await ScrServiceDataService.GetServiceDataAsync().ConfigureAwait(false);
-                                        OnScrServiceDataReceived(data);
+                                        try
+                                        {
+                                            var data = await ScrServiceDataService.GetServiceDataAsync().ConfigureAwait(false);
+                                            OnScrServiceDataReceived(data);
 
-                                        var counts = await ScrServiceDataService.GetCountsAsync().ConfigureAwait(false);
-                                        OnScrCountsReceived(counts);
+                                            var counts = await ScrServiceDataService.GetCountsAsync().ConfigureAwait(false);
+                                            OnScrCountsReceived(counts);
+                                        }
+                                        catch (TimeoutException)
+                                        {
+                                            this.Log(LogLevel.Error, "Timeout beim Abfragen der Relais-Servicedaten");
+                                        }
                                     }
 
                                     // Cancelling the token makes the delay throw

@@ -17,9 +17,9 @@ namespace System
             // A null replacement deletes the last match instead of failing in Insert.
             if (replacement == null)
                 replacement = string.Empty;
-            // LastIndexOf(string) uses the current culture. A null or empty toReplace behaves as
-            // that call defines.
-            int startIndex = source.LastIndexOf(toReplace);
+            // Compared ordinally, so the match is exactly toReplace.Length characters long. A null
+            // or empty toReplace behaves as that call defines.
+            int startIndex = source.LastIndexOf(toReplace, StringComparison.Ordinal);
             if (startIndex < 0)
                 return source;
             else
