@@ -148,14 +148,25 @@ namespace Selvinix.ISD.Diagnostic.WPF.Behaviors
                     // their order.
                     break;
                 // Wird aufgerufen, wenn ein Element ersetzt worden ist.
+                // The old item is released first, so an item replaced by itself stays mapped once.
                 case NotifyCollectionChangedAction.Replace:
+                    foreach (SensorViewModel oldItem in e.OldItems)
+                    {
+                        oldItem.PropertyChanged -= Sensor_PropertyChanged;
+                        _sensorSensorCollectionMap.Remove(oldItem);
+                    }
+
                     foreach (SensorViewModel newItem in e.NewItems)
                     {
                         newItem.PropertyChanged += Sensor_PropertyChanged;
                         _sensorSensorCollectionMap.Add(newItem, sensors);
                     }
 
-                    foreach (SensorViewModel oldItem in e.OldItems)
+                    break;
+                // Wird aufgerufen, wenn die Kollektion geleert worden ist. Reset names no removed
+                // items, so every sensor mapped to this collection is released.
+                case NotifyCollectionChangedAction.Reset:
+                    foreach (var oldItem in _sensorSensorCollectionMap.Where(entry => entry.Value == sensors).Select(entry => entry.Key).ToArray())
                     {
                         oldItem.PropertyChanged -= Sensor_PropertyChanged;
                         _sensorSensorCollectionMap.Remove(oldItem);

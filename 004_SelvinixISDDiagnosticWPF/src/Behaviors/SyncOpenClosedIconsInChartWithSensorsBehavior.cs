@@ -20,11 +20,11 @@ namespace Selvinix.ISD.Diagnostic.WPF.Behaviors
 	internal class SyncOpenClosedIconsInChartWithSensorsBehavior
 	{
 		/// <summary>
-		/// One live subscription per observed collection; entries are added and removed only under
-		/// _lockObject.
+		/// One live subscription per observed collection, with the chart it updates; entries are
+		/// added and removed only under _lockObject.
 		/// </summary>
-		private static readonly Dictionary<INotifyCollectionChanged, IDisposable> _sensorCollectionSubscriptionMap =
-			new Dictionary<INotifyCollectionChanged, IDisposable>();
+		private static readonly Dictionary<INotifyCollectionChanged, (CartesianChart Chart, IDisposable Subscription)> _sensorCollectionSubscriptionMap =
+			new Dictionary<INotifyCollectionChanged, (CartesianChart Chart, IDisposable Subscription)>();
 
 		private static readonly object _lockObject = new object();
 
@@ -48,13 +48,15 @@ namespace Selvinix.ISD.Diagnostic.WPF.Behaviors
 				lock (_lockObject)
 				{
 					// Only an old value that is both a sensor sequence and observable was
-					// subscribed, so only that case has a map entry to dispose.
+					// subscribed, so only that case can have a map entry to dispose. An entry that
+					// another chart bound later belongs to that chart and stays.
 					if (e.OldValue != null)
 					{
 						// PRQA S 3267 1
-						if (e.OldValue is IEnumerable<SensorViewModel> s && e.OldValue is INotifyCollectionChanged collection)
+						if (e.OldValue is IEnumerable<SensorViewModel> s && e.OldValue is INotifyCollectionChanged collection
+							&& _sensorCollectionSubscriptionMap.TryGetValue(collection, out var entry) && entry.Chart == chart)
 						{
-							_sensorCollectionSubscriptionMap[collection].Dispose();
+							entry.Subscription.Dispose();
 							_sensorCollectionSubscriptionMap.Remove(collection);
 						}
 					}
@@ -92,11 +94,11 @@ namespace Selvinix.ISD.Diagnostic.WPF.Behaviors
 							// receiving updates.
 							if (_sensorCollectionSubscriptionMap.ContainsKey(collection))
 							{
-								_sensorCollectionSubscriptionMap[collection].Dispose();
+								_sensorCollectionSubscriptionMap[collection].Subscription.Dispose();
 								_sensorCollectionSubscriptionMap.Remove(collection);
 							}
 
-							_sensorCollectionSubscriptionMap.Add(collection, subscription);
+							_sensorCollectionSubscriptionMap.Add(collection, (chart, subscription));
 						}
 					}
 

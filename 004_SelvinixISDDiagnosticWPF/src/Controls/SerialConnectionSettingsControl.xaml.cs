@@ -65,14 +65,15 @@ namespace Selvinix.ISD.Diagnostic.WPF.Controls
                 // This check runs only when code assigns the CLR property. WPF bindings, including
                 // the two-way ComboBox binding, call SetValue directly and bypass it. Contains
                 // compares with the default string equality, so "COM3" and "com3" are different
-                // ports. Assigning null throws unless Ports contains null.
-                if (Ports.Contains(value))
+                // ports. Assigning null throws unless Ports contains null; so does any port while
+                // Ports is not set.
+                if (Ports?.Contains(value) == true)
                     SetValue(SelectedPortProperty, value);
                 else
                 {
                     // Tx.T fills the named placeholders "port" and "portsPropertyName" into the
                     // localized message.
-                    throw new ArgumentOutOfRangeException(Tx.T(
+                    throw new ArgumentOutOfRangeException(nameof(SelectedPort), Tx.T(
                         "SDI.Diagnostic.WPF:Controls.SerialConnectionSettingsControl.Error Messages.SelectedPortSetArgumentOutOfRangeException.Message",
                         "port", value,
                         "portsPropertyName", nameof(Ports)));

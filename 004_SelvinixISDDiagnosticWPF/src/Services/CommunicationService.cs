@@ -38,6 +38,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
         private TimeSpan _timeout = TimeSpan.FromSeconds(2);
 
         private IEnumerable<String> _ports = new String[0];
+        private readonly Object _portsLock = new Object();
 
         #endregion // Fields
 
@@ -150,9 +151,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
         }
         public void UpdatePorts()
         {
-            // Locks on the current array, which is replaced inside the lock, so a later call may
-            // lock a different object; insertion and removal events arrive on WMI threads.
-            lock (AvailablePorts)
+            // Insertion and removal events arrive on WMI threads, so the list is compared and
+            // replaced under one lock.
+            lock (_portsLock)
             {
                 var ports = GetPorts().ToArray();
 
@@ -356,9 +357,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
             progress?.Report(0);
 
             Int32 position = await GetByteAsync(new TeachDataPositionReadRequest()).ConfigureAwait(continueOnCapturedContext: false);
-            // A position beyond the buffer size is treated as 0 so the countdown starts inside the
-            // buffer.
-            if (position > Bounds.MaximumTeachDataCount)
+            // A position at or beyond the buffer size is treated as 0 so the countdown starts inside
+            // the buffer.
+            if (position >= Bounds.MaximumTeachDataCount)
             {
                 position = 0;
             }
@@ -681,7 +682,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
 
         /// <summary>
         /// Standard dispose pattern: the WMI watchers are stopped before disposing so no port event
-        /// runs on a half-disposed service. The serial port itself is not closed here.
+        /// runs on a half-disposed service. Disposing the serial port closes it.
         /// </summary>
         protected virtual void Dispose(Boolean disposing)
         {
@@ -696,6 +697,8 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
 
                     _serialPortInsertionWatcher.Dispose();
                     _serialPortRemovalWatcher.Dispose();
+
+                    SerialPort.Dispose();
                 }
 
                 _disposed = true;
@@ -768,7 +771,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
                 var minTimeout = 60;
                 if (value.TotalMilliseconds < minTimeout)
                 {
-                    throw new ArgumentOutOfRangeException(Tx.T("SDI.Diagnostic.WPF:Services.CommunicationService.Error Messages.TimeoutTooShortArgumentOutOfRangeException.Message", "minValue", String.Format($"{minTimeout}")));
+                    throw new ArgumentOutOfRangeException(nameof(value), Tx.T("SDI.Diagnostic.WPF:Services.CommunicationService.Error Messages.TimeoutTooShortArgumentOutOfRangeException.Message", "minValue", String.Format($"{minTimeout}")));
                 }
 
                 SetProperty(ref _timeout, value);

@@ -210,7 +210,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
                 }
                 catch (Exception e)
                 {
-                    // A write failure completes the task at once. The delay below still runs.
+                    // A write failure completes the task at once and releases the subscription,
+                    // which the timeout below then skips. The delay still runs.
+                    subscription?.Dispose();
                     completionSource.SetException(e);
                 }
 
@@ -324,6 +326,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.Services
                 }
                 catch (Exception e)
                 {
+                    subscription?.Dispose();
                     completionSource.SetException(e);
                 }
 

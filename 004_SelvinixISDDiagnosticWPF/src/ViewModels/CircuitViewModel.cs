@@ -107,9 +107,11 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
                     break;
 
                 case nameof(SensorViewModel.Data):
-                    // Update Charts
-                    this.SupplyVoltageChartValues[(int)sensorViewModel.ID].Y = sensorViewModel.Data?.SupplyVoltage ?? 0;
-                    this.TemperatureChartValues[(int)sensorViewModel.ID].Y = sensorViewModel.Data?.Temperature ?? 0;
+                    // Update Charts: the points are kept in the order of the view models, which
+                    // after a removal no longer matches the sensor IDs.
+                    int index = this._sensors.IndexOf(sensorViewModel);
+                    this.SupplyVoltageChartValues[index].Y = sensorViewModel.Data?.SupplyVoltage ?? 0;
+                    this.TemperatureChartValues[index].Y = sensorViewModel.Data?.Temperature ?? 0;
 
                     break;
             }

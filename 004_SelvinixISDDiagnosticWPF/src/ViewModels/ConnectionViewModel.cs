@@ -52,10 +52,12 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
                     OnPropertyChanged(nameof(SelectedPort));
 
                 // The requery makes WPF re-check Connect, Disconnect and RefreshPorts, which all
-                // depend on IsConnected.
+                // depend on IsConnected; the toggle button follows the state, also when the service
+                // drops the connection by itself.
                 if (e.PropertyName == nameof(ICommunicationService.IsConnected)) {
                     this.Log(LogLevel.Info, $"Der Verbindungszustand hat sich geändert: {(IsConnected ? string.Empty : "nicht ")}verbunden");
                     OnPropertyChanged(nameof(IsConnected));
+                    OnPropertyChanged(nameof(ConnectDisconnectButtonCommand));
                     CommandManager.InvalidateRequerySuggested();
                 }
 

@@ -30,6 +30,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
         private bool _disposed;
         private readonly IDisposable _logSubscription;
+        private readonly EventHandler _dictionaryChangedHandler;
 
         private readonly ObservableCollection<string> _lines = new ObservableCollection<string>();
 
@@ -43,7 +44,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
             Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.DebugViewModel.Title");
 
             // Updates the title when the language dictionary changes.
-            Tx.DictionaryChanged += (sender, e) => Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.DebugViewModel.Title");
+            Tx.DictionaryChanged += _dictionaryChangedHandler = (sender, e) => Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.DebugViewModel.Title");
 
             // The first line shows the .NET version. Clear removes it along with everything else.
             _lines.Add($"Installierte .NET-Version: {DotNetVersionHelper.GetVersion45Plus()}");
@@ -116,8 +117,10 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
         {
             // Repeated Dispose calls do nothing.
             if (!_disposed) {
-                if (disposing)
+                if (disposing) {
                     _logSubscription?.Dispose();
+                    Tx.DictionaryChanged -= _dictionaryChangedHandler;
+                }
 
                 _disposed = true;
             }

@@ -30,6 +30,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
         /// </summary>
         private bool _clickedCancel;
         private bool? _canCloseViewOverrideValue;
+        private readonly EventHandler _dictionaryChangedHandler;
 
         /// <summary>
         /// A bool? that allows to override the value of method <see cref="IWantToBeNotifiedWhenMyViewIsBeingClosed.CanCloseView"/>.
@@ -98,7 +99,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
             // Rebuilds the title whenever the translation dictionary changes, so a language switch
             // updates it.
-            Tx.DictionaryChanged += (sender, e) =>
+            Tx.DictionaryChanged += _dictionaryChangedHandler = (sender, e) =>
                                     {
                                         Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.EditCircuitViewModel.Title",
                                                      "id", $"{model.ID + 1}"); // Circuit IDs start at 0
@@ -249,6 +250,12 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
         void IWantToBeNotifiedWhenMyViewHasBeenClosed.ViewClosed()
         {
+            Tx.DictionaryChanged -= _dictionaryChangedHandler;
+            foreach (Sensor s in ModelObject.Sensors)
+            {
+                s.PropertyChanged -= Sensor_PropertyChanged;
+            }
+
             OnClosed();
         }
 

@@ -27,6 +27,8 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
           IWantToBeNotifiedWhenMyViewHasBeenClosed
 
     {
+        private readonly EventHandler _dictionaryChangedHandler;
+
         public event EventHandler Closed;
 
         protected void OnClosed()
@@ -61,7 +63,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
             Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorDataWindowViewModel.Title", "count", $"{ErrorData.Count}");
 
-            Tx.DictionaryChanged += (sender, e) =>
+            Tx.DictionaryChanged += _dictionaryChangedHandler = (sender, e) =>
                                     {
                                         Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorDataWindowViewModel.Title", "count", $"{ErrorData.Count}");
                                     };
@@ -108,6 +110,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
             SRFErrorCollectionService.Stop();
             SRFErrorCollectionService.NewErrorDetected -= SrfErrorCollectionService_NewErrorDetected;
             SRFErrorCollectionService.NewScrErrorDetected -= SrfErrorCollectionService_NewScrErrorDetected;
+            Tx.DictionaryChanged -= _dictionaryChangedHandler;
 
             ErrorData.Clear();
             SRFErrors.Clear();

@@ -182,19 +182,19 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
                 // Create the e-mail text
                 string to = "errorreports@vendor.example";
-                // The localized subject is escaped with Uri.EscapeDataString so that spaces and
-                // reserved characters survive inside the mailto URI.
-                string subject = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorReportWindowViewModel.E-Mail.Subject");
+                // The localized subject with the version and the report as body are escaped with
+                // Uri.EscapeDataString so that spaces and reserved characters survive inside the
+                // mailto URI.
+                string subject = Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorReportWindowViewModel.E-Mail.Subject") + " v" + versionNumber;
 
                 // Start the default e-mail application
-                System.Diagnostics.Process.Start("mailto:" + to + "?subject=" + Uri.EscapeDataString(subject));
+                System.Diagnostics.Process.Start("mailto:" + to + "?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(Message));
             }
             catch (System.ComponentModel.Win32Exception e)
             {
-                // A Win32Exception with this error code is shown as the missing default e-mail
-                // program message. Any other Win32 error gets the generic creation error with its
-                // details.
-                if (e.ErrorCode == unchecked((int)0x80004005))
+                // ERROR_NO_ASSOCIATION (1155) is shown as the missing default e-mail program
+                // message. Any other Win32 error gets the generic creation error with its details.
+                if (e.NativeErrorCode == 1155)
                 {
                     DialogService.ShowError(Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorReportWindowViewModel.Error Messages.Default e-mail programm not found error.Detailled text"), Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorReportWindowViewModel.Error Messages.Default e-mail programm not found error.Title"), Tx.T("SDI.Diagnostic.WPF:ViewModels.ErrorReportWindowViewModel.Error Messages.Default e-mail programm not found error.Text"));
                 }

@@ -74,7 +74,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
                             // The await sits inside the using block, so the stream stays open
                             // until deserialization completes. If the file vanished after the
                             // Exists check, opening fails and the general catch below handles it.
-                            using (Stream readingStream = new FileStream(Filepath, FileMode.Open))
+                            using (Stream readingStream = new FileStream(Filepath, FileMode.Open, FileAccess.Read))
                             {
                                 // Deserialize data
                                 State state = await SerializationService.DeserializeAsync(readingStream);

@@ -29,6 +29,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels {
         private DateTime? _timestamp;
         private bool _isTimeDisplayFlipped;
         private DataRefreshService _dataRefreshService;
+        private readonly EventHandler _dictionaryChangedHandler;
 
         public ObservableCollection<CircuitViewModel> Circuits { get; } = new ObservableCollection<CircuitViewModel>();
 
@@ -68,7 +69,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels {
 
             // The display string is localized, so it has to be raised again when the language
             // dictionary changes.
-            Tx.DictionaryChanged += (sender, e) => {
+            Tx.DictionaryChanged += _dictionaryChangedHandler = (sender, e) => {
                 OnPropertyChanged(nameof(TimestampDisplayString));
             };
 
@@ -279,13 +280,14 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels {
         }
 
         /// <summary>
-        /// The interval subscriptions are disposed only when disposing is true. The window model is
-        /// not disposed here; StopDataRefreshService disposes it.
+        /// The interval subscriptions are disposed only when disposing is true. StopDataRefreshService
+        /// stops the refresh service and disposes it with the window model.
         /// </summary>
         protected virtual void Dispose(bool disposing) {
             if (!_isDisposed) {
                 if (disposing) {
-                    DataRefreshService?.Dispose();
+                    Tx.DictionaryChanged -= _dictionaryChangedHandler;
+                    StopDataRefreshService();
                     _timestampRefreshIntervalSubscription.Dispose();
                     _timestampTickIntervalTimerSubscription.Dispose();
                 }
@@ -404,9 +406,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels {
             get {
                 if (Timestamp == null)
                     return false;
-                // Both values keep seconds and finer parts, so the button is shown whenever they
-                // differ at all, even right after setting the clock.
-                return Timestamp.Value != LocalTimestamp;
+                // The device clock has whole seconds, so the button is shown only when the clocks
+                // are a second or more apart.
+                return Math.Abs((Timestamp.Value - LocalTimestamp).TotalSeconds) >= 1;
             }
         }
 

@@ -44,6 +44,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 		private static ConfigurationWindowViewModel _configurationWindowViewModel;
 		private bool _showSensorCountDifferenceNotice;
 		private bool _isMaster;
+		private readonly EventHandler _dictionaryChangedHandler;
 
 
 
@@ -73,7 +74,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 		public MainWindowViewModel(IDialogService dialogService, ICommunicationService communicationService, IUnityContainer container)
 		{
 			Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.MainWindowViewModel.Title");
-			Tx.DictionaryChanged += (sender, e) => Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.MainWindowViewModel.Title");
+			Tx.DictionaryChanged += _dictionaryChangedHandler = (sender, e) => Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.MainWindowViewModel.Title");
 
 			DialogService = dialogService ?? throw new ArgumentNullException(nameof(dialogService));
 			CommunicationService = communicationService ?? throw new ArgumentNullException(nameof(communicationService));
@@ -151,7 +152,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 			{
 				// Each open edit window is asked in turn. The first refusal aborts quitting, but
 				// edit windows already closed in this loop stay closed.
-				foreach (var viewModel in ViewModelsThatWantToTellIfTheyCanBeClosed)
+				// A snapshot: a closed edit window leaves the list, at the latest while a later
+				// window's question is shown.
+				foreach (var viewModel in ViewModelsThatWantToTellIfTheyCanBeClosed.ToArray())
 				{
 					if (!viewModel.CanCloseView())
 					{
@@ -193,6 +196,9 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 		void IWantToBeNotifiedWhenMyViewHasBeenClosed.ViewClosed()
 		{
 			_instances.Remove(this);
+			// The static events would otherwise keep the closed window's view model alive.
+			Tx.DictionaryChanged -= _dictionaryChangedHandler;
+			OpenCircuitEditWindowCommand.Executed -= OpenCircuitEditWindowCommand_Executed;
 			// The circuits are handed to the first remaining window. ToArray snapshots the list so
 			// the loop does not enumerate a collection while another is being filled.
 			var replacementInstance = _instances.FirstOrDefault();

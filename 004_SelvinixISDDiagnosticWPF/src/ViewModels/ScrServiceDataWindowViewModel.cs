@@ -31,6 +31,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
         uint _safetyRelaySwitchCycleCount;
         uint _externalFeedbackCircuitSwitchCycleCount;
+        readonly EventHandler _dictionaryChangedHandler;
 
         /// <summary>
         /// Gets the value to be set in the charts' <c>XAxisStep</c> property,
@@ -77,7 +78,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
             ResetExternalFeedbackCicuitSwitchCycleCountCommand = new RelayCommand(ResetExternalFeedbackCicuitSwitchCycleCount, CanResetExternalFeedbackCicuitSwitchCycleCount);
 
             Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ScrServiceDataWindowViewModel.Title");
-            Tx.DictionaryChanged += (sender, e) => Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ScrServiceDataWindowViewModel.Title");
+            Tx.DictionaryChanged += _dictionaryChangedHandler = (sender, e) => Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.ScrServiceDataWindowViewModel.Title");
         }
 
         // ----- Methods -----
@@ -185,6 +186,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
         {
             DataRefreshService.ScrServiceDataReceived -= DataRefreshService_ScrServiceDataReceived;
             DataRefreshService.ScrCountsReceived -= DataRefreshService_ScrCountsReceived;
+            Tx.DictionaryChanged -= _dictionaryChangedHandler;
         }
 
         // ----- Properties -----

@@ -19,6 +19,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
         /// stays null until a read succeeds.
         /// </summary>
         private int? _lastTeachDataReadPosition;
+        private readonly EventHandler _dictionaryChangedHandler;
 
         public TeachDataWindowViewModel(ICommunicationService communicationService, IDialogService dialogService)
         {
@@ -26,7 +27,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
             DialogService = dialogService ?? throw new ArgumentNullException(nameof(dialogService));
 
             base.Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.TeachDataWindowViewModel.Title");
-            Tx.DictionaryChanged += (sender, e) => base.Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.TeachDataWindowViewModel.Title");
+            Tx.DictionaryChanged += _dictionaryChangedHandler = (sender, e) => base.Title = Tx.T("SDI.Diagnostic.WPF:ViewModels.TeachDataWindowViewModel.Title");
 
             RefreshTeachDataCommand = new RelayCommand(RefreshTeachDataAsync, CanRefreshTeachData);
         }
@@ -107,6 +108,7 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
 
         void IWantToBeNotifiedWhenMyViewHasBeenClosed.ViewClosed()
         {
+            Tx.DictionaryChanged -= _dictionaryChangedHandler;
             OnClosed();
         }
 
@@ -159,10 +161,14 @@ namespace Selvinix.ISD.Diagnostic.WPF.ViewModels
             finally
             {
                 // IsBusy is cleared before the delay, so closing and a new refresh are already
-                // allowed while the progress bar stays visible for 1.5 s.
+                // allowed while the progress bar stays visible for 1.5 s. A refresh started in
+                // that time keeps the bar.
                 IsBusy = false;
                 await Task.Delay(TimeSpan.FromSeconds(1.5));
-                ProgressViewModel.IsVisible = false;
+                if (!IsBusy)
+                {
+                    ProgressViewModel.IsVisible = false;
+                }
             }
         }
 
